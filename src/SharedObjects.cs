@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// Holds assets that several scenes share, such as the fonts.
+public class SharedObjects : MonoBehaviour
+{
+    public UnityEngine.Object[] objects;
+}
