@@ -1,6 +1,7 @@
 // Runs GTLogoAndUpdater in the example's scene, one test at a time: the engine's state is static.
 using System;
 using System.IO;
+using System.IO.Compression;
 using UnityEngine;
 using Xunit;
 
@@ -20,10 +21,31 @@ public class Run
         Directory.CreateDirectory(data);
         if (resVersion != null)
         {
-            File.WriteAllText(Path.Combine(data, "res_version.txt"), resVersion);
+            System.IO.File.WriteAllText(File("res_version.txt"), resVersion);
         }
         Application.persistentDataPath = storage ? data : string.Empty;
         scene = new UpdaterScene();
+    }
+
+    public string File(string name)
+    {
+        return Path.Combine(data, name);
+    }
+
+    // A zip of (name, text) pairs; a name ending in '/' is a folder.
+    public static void Zip(string path, params string[][] entries)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+        {
+            foreach (string[] entry in entries)
+            {
+                using (StreamWriter writer = new StreamWriter(zip.CreateEntry(entry[0]).Open()))
+                {
+                    writer.Write(entry[1]);
+                }
+            }
+        }
     }
 
     public bool DialogShown { get { return scene.Find("Camera/update/dialog").activeInHierarchy; } }
