@@ -1637,7 +1637,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
             {
                 m_to_download = false;
 
-                if (m_size_total <= 0)
+                if (m_size_total <= 0 && !m_update_program)
                 {
                     m_update = false;
                 }

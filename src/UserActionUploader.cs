@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Threading.Tasks;
 
 // Tells the background server what the user has reached, without holding up the frame; a failure is only logged.
 public class UserActionUploader
@@ -15,6 +16,7 @@ public class UserActionUploader
     }
 
     private static readonly HttpClient s_client = new HttpClient();
+    private static Task s_sending = Task.CompletedTask;   // the actions are sent one after another, in order
 
     public static void uploadAction(Action action)
     {
@@ -25,15 +27,15 @@ public class UserActionUploader
     {
         string url = String.Format("http://{0}/master/duoluotaitanGM/tmp_process/user_action.php?device_id={1}&action={2}&param={3}",
             Hosts.backGroundServer, Uri.EscapeDataString(GTLogoAndUpdater.GetDeviceID()), action, Uri.EscapeDataString(param));
-        s_client.GetAsync(url).ContinueWith(task =>
+        s_sending = s_sending.ContinueWith(previous =>
         {
-            if (task.IsFaulted)
+            try
             {
-                GTDebug.Log("uploadAction " + action + " failed: " + task.Exception.GetBaseException().Message);
+                s_client.GetAsync(url).Result.Dispose();
             }
-            else
+            catch (Exception e)
             {
-                task.Result.Dispose();
+                GTDebug.Log("uploadAction " + action + " failed: " + e.GetBaseException().Message);
             }
         });
     }

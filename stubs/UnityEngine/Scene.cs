@@ -25,6 +25,11 @@ namespace UnityEngine
             Player.s_objects.Add(this);
         }
 
+        public static GameObject Find(string name)
+        {
+            return Player.s_objects.Find(found => found.name == name);
+        }
+
         public Transform transform { get { return GetComponent<Transform>(); } }
         public bool activeSelf { get { return m_active; } }
         public bool activeInHierarchy
