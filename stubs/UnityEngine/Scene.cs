@@ -141,7 +141,7 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            return Player.Run(this, routine);
+            return Player.Run(routine);
         }
     }
 
@@ -197,7 +197,7 @@ namespace UnityEngine
                     IEnumerator routine = Call(behaviour, "Start") as IEnumerator;
                     if (routine != null)
                     {
-                        Run(behaviour, routine);
+                        Run(routine);
                     }
                 }
             }
@@ -222,7 +222,7 @@ namespace UnityEngine
             }
         }
 
-        internal static Coroutine Run(MonoBehaviour owner, IEnumerator routine)
+        internal static Coroutine Run(IEnumerator routine)
         {
             Coroutine coroutine = new Coroutine { m_routine = routine };
             s_coroutines.Add(coroutine);
@@ -234,16 +234,11 @@ namespace UnityEngine
         {
             foreach (Coroutine coroutine in s_coroutines.ToArray())
             {
-                if (coroutine.m_frame == frameCount && !(endOfFrame && coroutine.m_waitFor is WaitForEndOfFrame))
-                {
-                    continue;
-                }
                 object wait = coroutine.m_waitFor;
                 bool ready = wait is WaitForEndOfFrame ? endOfFrame
-                    : wait is WWW ? ((WWW)wait).isDone
-                    : wait is Coroutine ? ((Coroutine)wait).m_done
-                    : !endOfFrame;
-                if (ready && !coroutine.m_done)
+                    : !endOfFrame && coroutine.m_frame != frameCount
+                        && (wait is WWW ? ((WWW)wait).isDone : wait is Coroutine ? ((Coroutine)wait).m_done : true);
+                if (ready)
                 {
                     Step(coroutine);
                 }

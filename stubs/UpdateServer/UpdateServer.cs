@@ -15,6 +15,7 @@ using LitJson;
 
 public class UpdateServer
 {
+    private static readonly Regex s_version = new Regex(@"^\d+\.\d+\.\d+$");
     private readonly HttpListener m_listener = new HttpListener();
     private readonly string m_folder;
     private readonly bool m_full;
@@ -104,7 +105,7 @@ public class UpdateServer
     {
         JsonData answer = new JsonData();
         string version = request.QueryString["version"] ?? string.Empty;
-        if (!Regex.IsMatch(version, @"^\d+\.\d+\.\d+$"))
+        if (!s_version.IsMatch(version))
         {
             answer["result"] = 1;
             answer["error"] = "version is not major.minor.patch: " + version;
@@ -115,7 +116,7 @@ public class UpdateServer
         foreach (string file in Directory.GetFiles(m_folder, "*.zip"))
         {
             string packageVersion = Path.GetFileNameWithoutExtension(file);
-            if (Regex.IsMatch(packageVersion, @"^\d+\.\d+\.\d+$") && Compare(packageVersion, version) > 0)
+            if (s_version.IsMatch(packageVersion) && Compare(packageVersion, version) > 0)
             {
                 string full = Path.Combine(m_folder, packageVersion + "_full.zip");
                 JsonData package = new JsonData();
