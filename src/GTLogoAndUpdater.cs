@@ -434,6 +434,8 @@ public class GTLogoAndUpdater : MonoBehaviour {
 
                     File.Delete(targetPath);
 
+                    m_need_extract_internal_res = false;
+                    m_res_version = ReadResVersion();
                   
                 }
                 else
@@ -990,7 +992,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
                 m_dialog_label_netstate.gameObject.SetActive(false);
                 m_dialog_label_one_text.text = "[ffedd1]Update Check Error. Please Check Your Network And Try Again[-]";
                 m_dialog_label_one_text.gameObject.SetActive(true);
-                m_dialog_label_button.text = "[ffedd1]Update Check Error. Please Check Your Network And Try Again[-]";
+                m_dialog_label_button.text = "Retry";
                 m_dialog.SetActive(true);
                 m_RetryJson = true;
                 GTDebug.LogError("update json parse error!" + "json=" + txt + "\n url=" + url);
@@ -1271,7 +1273,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
             UpdateProgress(0);
             m_progress.SetActive(true);
             int size = (int)m_packages[0]["size_update"];
-            UpdateLabel(string.Format("Update Speed: {0:f2}KB/s  \nUpdating Installation Package({1:f2}MB / {2:f2}MB)", size * 1f / (1024 * 1024), 0f, m_size_total * 1f / (1024 * 1024)));
+            UpdateLabel(string.Format("Update Speed: {0:f2}KB/s  \nUpdating Installation Package({1:f2}MB / {2:f2}MB)", 0f, 0f, m_size_total * 1f / (1024 * 1024)));
             m_downloading_index = 0;
             DownloadPackage(m_downloading_index);
         }
@@ -1314,7 +1316,13 @@ public class GTLogoAndUpdater : MonoBehaviour {
                 m_downloading_size = (int)pack["size_update"];
             }
 
-            GTFileDownloader.DonwloadFileToPath(url, GTResourceManagerBase.GetExtPath() + "/" + version + ".zip", m_downloading_size, md5, OnFileWrite, OnFileDownloadComplete, OnFileDownloadError);
+            string path = GTResourceManagerBase.GetExtPath() + "/" + version + ".zip";
+            if (!IsInsideFolder(GTResourceManagerBase.GetExtPath(), path))
+            {
+                OnFileDownloadError(null);
+                return;
+            }
+            GTFileDownloader.DonwloadFileToPath(url, path, m_downloading_size, md5, OnFileWrite, OnFileDownloadComplete, OnFileDownloadError);
         }
 
         private void OnFileWrite(GTFileDownloader.FileInfos info)

@@ -39,6 +39,15 @@ public class ExtractionTests
         Assert.Equal("pak", File.ReadAllText(run.File("res.pak")));
         Assert.Equal("intro", File.ReadAllText(run.File("video/intro.txt")));
         Assert.False(File.Exists(run.File("1.7.0.zip")));
+
+        // a first install whose expansion file brings the current res_version.txt keeps its paks
+        Run fresh = new Run(null);
+        Run.Zip(Path.Combine(fresh.root, "Android/obb/com.example.game/main.3.com.example.game.obb"),
+            new[] { "res.pak", "pak" }, new[] { "res_version.txt", "1.7.1" });
+
+        fresh.Until(() => fresh.DialogShown);
+
+        Assert.Equal("pak", File.ReadAllText(fresh.File("res.pak")));
     }
 
     [Fact]
