@@ -1272,7 +1272,6 @@ public class GTLogoAndUpdater : MonoBehaviour {
             m_label_ver_server.gameObject.SetActive(true);
             UpdateProgress(0);
             m_progress.SetActive(true);
-            int size = (int)m_packages[0]["size_update"];
             UpdateLabel(string.Format("Update Speed: {0:f2}KB/s  \nUpdating Installation Package({1:f2}MB / {2:f2}MB)", 0f, 0f, m_size_total * 1f / (1024 * 1024)));
             m_downloading_index = 0;
             DownloadPackage(m_downloading_index);
