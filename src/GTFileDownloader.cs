@@ -18,7 +18,7 @@ public class GTFileDownloader
     private static CancellationTokenSource m_cancel;
 
     // The file is checked against md5 at the end; a mismatch is deleted and counts as an error.
-    public static void DonwloadFileToPath(string url, string path, int size, string md5, FileCallback onWrite, FileCallback onComplete, FileCallback onError)
+    public static void DownloadFileToPath(string url, string path, int size, string md5, FileCallback onWrite, FileCallback onComplete, FileCallback onError)
     {
         Abort();
         CancellationTokenSource cancel = new CancellationTokenSource();

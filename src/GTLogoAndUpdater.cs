@@ -384,12 +384,12 @@ public class GTLogoAndUpdater : MonoBehaviour {
         string targetPath = null;
 
         AndroidJavaObject jo = GetAndroidActivity();
-        string pageName = jo.Call<string>("getPackageName");
-        GTDebug.LogError("GTLogoAndUpdater pageName = " + pageName);
+        string packageName = jo.Call<string>("getPackageName");
+        GTDebug.LogError("GTLogoAndUpdater packageName = " + packageName);
 
 
         path = Application.persistentDataPath;
-        obbpath = Application.persistentDataPath + @"/../../../obb/" + pageName;
+        obbpath = Application.persistentDataPath + @"/../../../obb/" + packageName;
         targetPath = path + @"/1.7.0.zip";
 
 
@@ -484,7 +484,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
     IEnumerator playLogoCg()
     {
         
-           setScreenSolution();
+           setScreenResolution();
            yield return new WaitForEndOfFrame();
            
             yield return new WaitForEndOfFrame();
@@ -1099,16 +1099,16 @@ public class GTLogoAndUpdater : MonoBehaviour {
             {
                 for (int i = 0; i != paks.Length; i++)
                 {
-                    string prot = paks[i];
-                    if (File.Exists(prot))
+                    string filePath = paks[i];
+                    if (File.Exists(filePath))
                     {
                         try
                         {
-                            File.Delete(prot);
+                            File.Delete(filePath);
                         }
                         catch (Exception e)
                         {
-                            GTDebug.LogError("GTLogoAndUpdate::deleteBigRes delete pak error:" + e.ToString() + ",path=" + prot);
+                            GTDebug.LogError("GTLogoAndUpdate::deleteBigRes delete pak error:" + e.ToString() + ",path=" + filePath);
                         }
                     }
                 }
@@ -1123,16 +1123,16 @@ public class GTLogoAndUpdater : MonoBehaviour {
                 }
                 for (int i = 0; i != s_ResFiles.Length; i++)
                 {
-                    string prot = path + '/' + s_ResFiles[i];
-                    if (File.Exists(prot))
+                    string filePath = path + '/' + s_ResFiles[i];
+                    if (File.Exists(filePath))
                     {
                         try
                         {
-                            File.Delete(prot);
+                            File.Delete(filePath);
                         }
                         catch (Exception e)
                         {
-                            GTDebug.LogError("GTLogoAndUpdate::deleteBigRes delete file error:" + e.ToString() + ",path=" + prot);
+                            GTDebug.LogError("GTLogoAndUpdate::deleteBigRes delete file error:" + e.ToString() + ",path=" + filePath);
                         }
                     }
                 }
@@ -1204,11 +1204,11 @@ public class GTLogoAndUpdater : MonoBehaviour {
                     m_to_logo_fade_out = false;
                     m_logo_cover.alpha = 1.0f;
                     m_BlackFrame = 0;
-                    setScreenSolution();
+                    setScreenResolution();
                 }
             }
         }
-        private void setScreenSolution()
+        private void setScreenResolution()
         {
             float changeSize = ScreenResolution.setResolution();
             m_panel_update.transform.localScale = new Vector3(changeSize, changeSize, changeSize);
@@ -1321,7 +1321,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
                 OnFileDownloadError(null);
                 return;
             }
-            GTFileDownloader.DonwloadFileToPath(url, path, m_downloading_size, md5, OnFileWrite, OnFileDownloadComplete, OnFileDownloadError);
+            GTFileDownloader.DownloadFileToPath(url, path, m_downloading_size, md5, OnFileWrite, OnFileDownloadComplete, OnFileDownloadError);
         }
 
         private void OnFileWrite(GTFileDownloader.FileInfos info)
