@@ -114,12 +114,11 @@ public class GTLogoAndUpdater : MonoBehaviour {
         return sb.ToString();
     }
 
-    private System.Collections.IEnumerator sendIDFAToServer()
+    private IEnumerator sendIDFAToServer()
     {
-        string forStr = "http://{0}/master/duoluotaitanGM/tmp_process/record_idfa.php?device_id={1}&idfa={2}";
-        forStr = String.Format(forStr, Hosts.backGroundServer, GetDeviceID(), ZSInterface.getIosIDFA());
+        string url = String.Format("http://{0}/master/duoluotaitanGM/tmp_process/record_idfa.php?device_id={1}&idfa={2}", Hosts.backGroundServer, GetDeviceID(), ZSInterface.getIosIDFA());
 
-        WWW re = new WWW(forStr);
+        WWW re = new WWW(url);
         yield return re;
     }
     public static string GetDeviceID()
@@ -129,13 +128,12 @@ public class GTLogoAndUpdater : MonoBehaviour {
     }
 
 
-    private System.Collections.IEnumerator loadFontAssetBundleAsyn(AssetBundleHolder holder)
+    private IEnumerator loadFontAssetBundleAsyn(AssetBundleHolder holder)
     {
         string path = shared_fonts_path.Substring("Assets/".Length);
 
-        string md5 = GetMD5(System.Text.Encoding.UTF8.GetBytes(path));
-        string name = "/InterAssetBundles/" + GTResourceManagerBase.GetPlatformFolderForAssetBundles(Application.platform) + "/" + md5;
-        name = GTResourceManagerBase.GetDataPath() + name;
+        string md5 = GetMD5(Encoding.UTF8.GetBytes(path));
+        string name = GTResourceManagerBase.GetDataPath() + "/InterAssetBundles/" + GTResourceManagerBase.GetPlatformFolderForAssetBundles(Application.platform) + "/" + md5;
         WWW www = new WWW(name);
         yield return www;
         if (string.IsNullOrEmpty(www.error))
@@ -186,8 +184,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
             showBanner();
         }
 
-        UnityEngine.Object locaOb = null;
-        locaOb = UnityEngine.Resources.Load(Localization_path);
+        UnityEngine.Object locaOb = UnityEngine.Resources.Load(Localization_path);
         if (locaOb == null)
         {
             if (m_LocalAssetBundle==null)
@@ -271,9 +268,9 @@ public class GTLogoAndUpdater : MonoBehaviour {
         m_label_ver_server = transform.Find("Camera/update/progress/label_ver_1").GetComponent<UILabel>();
 
         m_poly_frames = new Texture2D[3];
-        m_poly_frames[0] = Resources.Load<Texture2D>("ui/update/poly") as Texture2D;
-        m_poly_frames[1] = Resources.Load<Texture2D>("ui/update/poly_2") as Texture2D;
-        m_poly_frames[2] = Resources.Load<Texture2D>("ui/update/poly_3") as Texture2D;
+        m_poly_frames[0] = Resources.Load<Texture2D>("ui/update/poly");
+        m_poly_frames[1] = Resources.Load<Texture2D>("ui/update/poly_2");
+        m_poly_frames[2] = Resources.Load<Texture2D>("ui/update/poly_3");
         m_poly_frame = 0;
         m_poly_update_time = Time.realtimeSinceStartup;
 
@@ -378,25 +375,20 @@ public class GTLogoAndUpdater : MonoBehaviour {
             }
         }
 
-        string path = null;
-        string obbpath = null;
-        string[] paks = null;
-        string targetPath = null;
-
         AndroidJavaObject jo = GetAndroidActivity();
         string packageName = jo.Call<string>("getPackageName");
         GTDebug.LogError("GTLogoAndUpdater packageName = " + packageName);
 
 
-        path = Application.persistentDataPath;
-        obbpath = Application.persistentDataPath + @"/../../../obb/" + packageName;
-        targetPath = path + @"/1.7.0.zip";
+        string path = Application.persistentDataPath;
+        string obbpath = Application.persistentDataPath + @"/../../../obb/" + packageName;
+        string targetPath = path + @"/1.7.0.zip";
 
 
         if (path != null && Directory.Exists(path))
         {
             GTDebug.LogError("1GTResourceManager:path1=" + path);
-            paks = Directory.GetFiles(path, "*.pak", SearchOption.TopDirectoryOnly);
+            string[] paks = Directory.GetFiles(path, "*.pak", SearchOption.TopDirectoryOnly);
             if (paks.Length < 1)
             {
                 GTDebug.LogError("1GTResourceManager:path1.Length=");
@@ -417,8 +409,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
                     {
                         if (obbpaths[i].Contains("main") && obbpaths[i].Contains(obbpath))
                         {
-                            trueobbPath = obbpaths[i];
-                            trueobbPath = trueobbPath.Replace('\\', '/');
+                            trueobbPath = obbpaths[i].Replace('\\', '/');
                         }
                     }
                     if (trueobbPath != null && File.Exists(trueobbPath))
@@ -463,9 +454,8 @@ public class GTLogoAndUpdater : MonoBehaviour {
         string p = "Assets/Defenders/Resources/" + Localization_path + ".txt";
         string path = p.Substring("Assets/".Length);
 
-        string md5 = GetMD5(System.Text.Encoding.UTF8.GetBytes(path));
-        string name = "/InterAssetBundles/" + GTResourceManagerBase.GetPlatformFolderForAssetBundles(Application.platform) + "/" + md5;
-        name = GTResourceManagerBase.GetDataPath() + name;
+        string md5 = GetMD5(Encoding.UTF8.GetBytes(path));
+        string name = GTResourceManagerBase.GetDataPath() + "/InterAssetBundles/" + GTResourceManagerBase.GetPlatformFolderForAssetBundles(Application.platform) + "/" + md5;
         WWW www = new WWW(name);
         yield return www;
         if (string.IsNullOrEmpty(www.error))
@@ -503,8 +493,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
     public static int ConvertVersion(string ver)
     {
         string[] vers = ver.Split('.');
-        int v = (Convert.ToInt32(vers[0])) * 1000 * 1000 + (Convert.ToInt32(vers[1])) * 1000 + Convert.ToInt32(vers[2]);
-        return v;
+        return Convert.ToInt32(vers[0]) * 1000 * 1000 + Convert.ToInt32(vers[1]) * 1000 + Convert.ToInt32(vers[2]);
     }
 
     public static int GetResVersion()
@@ -597,7 +586,6 @@ public class GTLogoAndUpdater : MonoBehaviour {
                 float time = Time.realtimeSinceStartup;
 
                 const string root = "assets";
-                string asset_assetbundle_filter = root + "/AssetBundles";
                 string asset_inter_assetbundle_filter = root + "/InterAssetBundles";
                 string asset_bin_filter = root + "/bin";
 
@@ -620,7 +608,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
 
                 if (!GotoFirstFileInZipArchive(zip))
                 {
-                    UnityEngine.Debug.LogError(string.Format("goto first file failed!", ""));
+                    UnityEngine.Debug.LogError("goto first file failed!");
                     CloseZipArchive(zip);
                     FreeUnZipBuffer();
                     yield break;
@@ -652,7 +640,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
                                 count++;
                                 extraSizeAll += extraSize;
                                 ZipFileData data = new ZipFileData();
-                                data.filename = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(filepath);
+                                data.filename = Marshal.PtrToStringAnsi(filepath);
                                 data.filenum = (int)filenum;
                                 data.filepos = (int)filepos;
                                 filelist.Add(data);
@@ -765,8 +753,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
 
         IEnumerator ExtractResFromCPlus(string path)
         {
-            string output_dir = null;
-            output_dir = GTResourceManagerBase.GetExtPath();
+            string output_dir = GTResourceManagerBase.GetExtPath();
 
             int unZipBufflen = 1024 * 1024 * 2;
             if (!MallocUnZipBuffer(unZipBufflen))
@@ -784,7 +771,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
 
             if (!GotoFirstFileInZipArchive(zip))
             {
-                UnityEngine.Debug.LogError(string.Format("goto first file failed!", ""));
+                UnityEngine.Debug.LogError("goto first file failed!");
                 CloseZipArchive(zip);
                 FreeUnZipBuffer();
                 yield break;
@@ -816,7 +803,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
                             count++;
                             extraSizeAll += extraSize;
                             ZipFileData data = new ZipFileData();
-                            data.filename = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(filepath);
+                            data.filename = Marshal.PtrToStringAnsi(filepath);
                             data.filenum = (int)filenum;
                             data.filepos = (int)filepos;
                             filelist.Add(data);
@@ -952,7 +939,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
 
             string actionSize = "NoUpdate";
 
-            string updatefull = "0";
+            string updatefull;
             if (m_need_full_res)
             {
                 updatefull = "1";
@@ -1300,8 +1287,8 @@ public class GTLogoAndUpdater : MonoBehaviour {
             var pack = m_packages[index];
 
             string version = (string)pack["version"];
-            string url = string.Empty;
-            string md5 = string.Empty;
+            string url;
+            string md5;
             if (m_need_full_res)
             {
                 url = (string)pack["url_full"];
@@ -1415,7 +1402,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
                     float curTime = Time.realtimeSinceStartup - m_file_begin_time;
                     if (curTime > 1.0f)
                     {
-                        m_file_speed = ((m_file_size_wrote - m_file_begin_size)) / curTime;
+                        m_file_speed = (m_file_size_wrote - m_file_begin_size) / curTime;
                         m_file_begin_size = m_file_size_wrote;
                         m_file_begin_time = Time.realtimeSinceStartup;
                     }
@@ -1539,13 +1526,11 @@ public class GTLogoAndUpdater : MonoBehaviour {
         {
             if (e.press_is_down)
             {
-                var tex = Resources.Load<Texture2D>("ui/update/button_press");
-                m_dialog_button.mainTexture = tex;
+                m_dialog_button.mainTexture = Resources.Load<Texture2D>("ui/update/button_press");
             }
             else
             {
-                var tex = Resources.Load<Texture2D>("ui/update/button");
-                m_dialog_button.mainTexture = tex;
+                m_dialog_button.mainTexture = Resources.Load<Texture2D>("ui/update/button");
             }
         }
 
