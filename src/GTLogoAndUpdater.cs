@@ -225,7 +225,7 @@ public class GTLogoAndUpdater : MonoBehaviour {
             GTDebug.LogError("GTLogoAndUpdater::getLocalizationObjFail!!");
         }
 
-        if ((int)Language.nation == 0 && ZSInterface.isAppstore)
+        if (Language.nation == Language.Nation.China && ZSInterface.isAppstore)
         {
             ZSTalkingData.init("YOUR_TALKINGDATA_APP_ID", "AppStore");
         }
